@@ -893,7 +893,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
         [DesignerFunction(FuncDescrSubset)]
         [DesignerFunctionClassification(FuncClassText)]
         [SecuritySafeCritical]
-        public static int[] Subset([DesignerParameter(FuncParArray)] object[] arrayObjects, [DesignerParameter(FuncParOperEqNe)] string compOper, [DesignerParameter(FuncParValues)] string valueToMatch, [DesignerParameter(FuncParSubset)] int[] subSet)
+        public static int[] Subset([DesignerParameter(FuncParArray)] object[] arrayObjects, [DesignerParameter(FuncParOperEqNe)] string compOper, [DesignerParameter(FuncParValue)] string valueToMatch, [DesignerParameter(FuncParSubset)] int[] subSet)
         {
             if (arrayObjects == null)
             {
