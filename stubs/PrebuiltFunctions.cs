@@ -10,7 +10,8 @@ namespace LanlaNex.Designer.Shared.PrebuiltFunctions
     {
         /// <summary>
         /// Compares year, month, day, hour, minute and second in that order while the part is known
-        /// in both dates. At the first part that one of them doesn't know, the dates are equal.
+        /// in both dates, skipping a part that neither date allows. At the first other part that one
+        /// of them doesn't know, the dates are equal.
         /// </summary>
         public static int _CompareDates(PFDateTime a, PFDateTime b)
         {
@@ -26,8 +27,14 @@ namespace LanlaNex.Designer.Shared.PrebuiltFunctions
             int[] partsB = GetParts(b);
             bool[] knownA = GetKnownParts(a);
             bool[] knownB = GetKnownParts(b);
+            bool[] allowedA = GetAllowedParts(a);
+            bool[] allowedB = GetAllowedParts(b);
             for (int part = 0; part < partsA.Length; part++)
             {
+                if (!allowedA[part] && !allowedB[part])
+                {
+                    continue;
+                }
                 if (!knownA[part] || !knownB[part])
                 {
                     return 0;
@@ -72,6 +79,11 @@ namespace LanlaNex.Designer.Shared.PrebuiltFunctions
         private static int[] GetParts(PFDateTime date)
         {
             return new int[] { date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second };
+        }
+
+        private static bool[] GetAllowedParts(PFDateTime date)
+        {
+            return new bool[] { true, date.MonthAllowed, date.DayAllowed, date.HourAllowed, date.MinuteAllowed, date.SecondAllowed };
         }
 
         private static bool[] GetKnownParts(PFDateTime date)

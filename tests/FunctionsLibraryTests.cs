@@ -26,6 +26,11 @@ namespace LanlaNex.TalmeRia.DesignerFunctions.Tests
             return new PFDateTime(new DateTime(year, month, 1), Components.Year | Components.Month);
         }
 
+        private static PFDateTime Time(int hour, int minute)
+        {
+            return new PFDateTime(new DateTime(2000, 1, 1, hour, minute, 0), Components.Hour | Components.Minute);
+        }
+
         // Jobs
 
         [Fact]
@@ -293,6 +298,9 @@ namespace LanlaNex.TalmeRia.DesignerFunctions.Tests
             object[] dates = new object[] { dayUnknown, dayEmpty, Month(2020, 6), null, Day(2020, 7, 1) };
             Assert.Equal(new int[] { 0, 1, 2 }, FunctionsLibrary.Subset(dates, "==", Full(2020, 6, 15, 12, 0, 0)));
             Assert.Same(dayUnknown, FunctionsLibrary.MaxDate(new object[] { dayUnknown, null, Day(2020, 6, 15) }));
+            // Time items allow no month or day, so they are compared by their time.
+            object[] times = new object[] { Time(9, 0), Time(11, 30) };
+            Assert.Equal(new int[] { 1 }, FunctionsLibrary.Subset(times, ">", Time(10, 0)));
         }
 
         [Fact]
