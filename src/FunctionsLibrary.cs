@@ -363,13 +363,11 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
             // An empty array returns double.MinValue, which callers cannot tell apart from real
             // data. NaN never compares greater than anything, so NaN entries are skipped.
             double maxValue = double.MinValue;
-            double currentValue;
             foreach (double value in valueList)
             {
-                currentValue = (double)value;
-                if (currentValue > maxValue)
+                if (value > maxValue)
                 {
-                    maxValue = currentValue;
+                    maxValue = value;
                 }
             }
             return maxValue;
@@ -391,7 +389,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
                     // InvalidCastException on unboxing, and null elements are skipped.
                     if ((double)value > maxValue)
                     {
-                        maxValue = (double)(arrayObjects.GetValue(index));
+                        maxValue = (double)value;
                     }
                 }
             }
@@ -406,13 +404,11 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
             // An empty array returns double.MaxValue. NaN never compares less than anything, so
             // NaN entries are ignored.
             double minValue = double.MaxValue;
-            double currentValue;
             foreach (double value in valueList)
             {
-                currentValue = (double)value;
-                if (currentValue < minValue)
+                if (value < minValue)
                 {
-                    minValue = currentValue;
+                    minValue = value;
                 }
             }
             return minValue;
@@ -432,7 +428,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
                 {
                     if ((double)value < minValue)
                     {
-                        minValue = (double)(arrayObjects.GetValue(index));
+                        minValue = (double)value;
                     }
                 }
             }
@@ -573,7 +569,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
                     // skipped.
                     if ((int)value > maxValue)
                     {
-                        maxValue = (int)(arrayObjects.GetValue(index));
+                        maxValue = (int)value;
                     }
                 }
             }
@@ -611,7 +607,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
                 {
                     if ((int)value < minValue)
                     {
-                        minValue = (int)(arrayObjects.GetValue(index));
+                        minValue = (int)value;
                     }
                 }
             }
@@ -717,7 +713,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
             {
                 // The comparison must be strictly less than 0, so among dates that compare as
                 // equal the earliest one in the array is kept.
-                if (value != null && PreBuiltFuncs._CompareDates((PFDateTime)maxValue, (PFDateTime)value) < 0)
+                if (value != null && PreBuiltFuncs._CompareDates(maxValue, value) < 0)
                 {
                     maxValue = value;
                 }
@@ -736,9 +732,9 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
             foreach (int index in subSet)
             {
                 value = (PFDateTime)arrayObjects[index];
-                if (value != null && PreBuiltFuncs._CompareDates((PFDateTime)maxValue, (PFDateTime)value) < 0)
+                if (value != null && PreBuiltFuncs._CompareDates(maxValue, value) < 0)
                 {
-                    maxValue = (PFDateTime)arrayObjects[index];
+                    maxValue = value;
                 }
             }
             return maxValue;
@@ -755,7 +751,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
 
             foreach (PFDateTime value in valueList)
             {
-                if (value != null && PreBuiltFuncs._CompareDates((PFDateTime)minValue, (PFDateTime)value) > 0)
+                if (value != null && PreBuiltFuncs._CompareDates(minValue, value) > 0)
                 {
                     minValue = value;
                 }
@@ -774,9 +770,9 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
             foreach (int index in subSet)
             {
                 value = (PFDateTime)arrayObjects[index];
-                if (value != null && PreBuiltFuncs._CompareDates((PFDateTime)minValue, (PFDateTime)value) > 0)
+                if (value != null && PreBuiltFuncs._CompareDates(minValue, value) > 0)
                 {
-                    minValue = (PFDateTime)arrayObjects[index];
+                    minValue = value;
                 }
             }
             return minValue;
@@ -2044,11 +2040,9 @@ namespace LanlaNex.TalmeRia.DesignerFunctions
         {
             // An empty array sums to 0. Any NaN entry makes the sum NaN.
             double sumValue = 0;
-            double currentValue;
             foreach (double value in valueList)
             {
-                currentValue = (double)value;
-                sumValue += currentValue;
+                sumValue += value;
             }
             return sumValue;
         }
