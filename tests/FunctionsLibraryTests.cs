@@ -31,7 +31,7 @@ namespace LanlaNex.TalmeRia.DesignerFunctions.Tests
             return new PFDateTime(new DateTime(2000, 1, 1, hour, minute, 0), Components.Hour | Components.Minute);
         }
 
-        // Jobs
+        // Each function as the designer calls it
 
         [Fact]
         public void DesignerCatalogueLabelsEveryFunctionAndParameter()
